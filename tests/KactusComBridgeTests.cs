@@ -269,12 +269,15 @@ namespace KactusComInterop.Tests
         [Fact]
         public void After_a_server_restart_retrying_calls_reconnect_and_Generic_gives_the_inactivity_message()
         {
-            using (KactusComBridge registros = Conectar())
-            using (KactusComBridge sql = Conectar())
-            using (KactusComBridge generico = Conectar())
+            // A host of its own on another port: under Mono, a fresh connection to a host restarted
+            // in this process was now and then reset, so no other test uses it.
+            using (ServidorFixture propio = new ServidorFixture())
+            using (KactusComBridge registros = new KactusComBridgeTests(propio).Conectar())
+            using (KactusComBridge sql = new KactusComBridgeTests(propio).Conectar())
+            using (KactusComBridge generico = new KactusComBridgeTests(propio).Conectar())
             {
-                servidor.Host.Close();
-                servidor.Host = Servidor.Abrir(servidor.Puerto);
+                propio.Host.Close();
+                propio.Host = Servidor.Abrir(propio.Puerto);
 
                 int recibidos;
                 object parametros = new object[] { 1 };
