@@ -22,8 +22,9 @@ namespace KactusComInterop
         #region Implementacion IAppServer
 
         /// <summary>
-        /// Retries once after a reconnect on communication or timeout errors. The retry repeats the
-        /// whole update, so the server may receive the same Delta twice.
+        /// Reconnects on communication or timeout errors but does not send the update again, as the
+        /// server may already have applied the Delta. The failure reaches the client as a
+        /// COMException.
         /// </summary>
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
@@ -49,33 +50,19 @@ namespace KactusComInterop
                 COMException cExcep = new COMException(ex.Message);
                 throw cExcep;
             }
-            catch (CommunicationException)
+            catch (CommunicationException ex)
             {
                 // An exception thrown inside this catch block is not handled by the later catch
                 // clauses. It reaches the COM caller as it is.
                 InicializaServer();
-                object retVal = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (retVal == null)
-                {
-                    return System.DBNull.Value;
-                }
-                else
-                {
-                    return retVal;
-                }
+                COMException cExcep = new COMException(ex.GetType().FullName + Message);
+                throw cExcep;
             }
-            catch (TimeoutException)
+            catch (TimeoutException ex)
             {
                 InicializaServer();
-                object retVal = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (retVal == null)
-                {
-                    return System.DBNull.Value;
-                }
-                else
-                {
-                    return retVal;
-                }
+                COMException cExcep = new COMException(ex.GetType().FullName + Message);
+                throw cExcep;
             }
             catch (Exception excep)
             {
@@ -365,9 +352,8 @@ namespace KactusComInterop
 
         /// <summary>
         /// The input is saved before the call, even if the login fails, so reconnects replay the
-        /// most recent attempt. On communication or timeout errors this returns 0 with the
-        /// exception message. InicializaServer only treats 1 as failure, so it does not throw in
-        /// that case.
+        /// most recent attempt. On communication or timeout errors this returns the failure code 1
+        /// with the exception message, which InicializaServer raises as a COMException.
         /// </summary>
         public int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError)
         {
@@ -392,13 +378,13 @@ namespace KactusComInterop
             {
                 p_data_out = 0;
                 p_txtError = ex.Message;
-                return 0;
+                return 1;
             }
             catch (TimeoutException ex)
             {
                 p_data_out = 0;
                 p_txtError = ex.Message;
-                return 0;
+                return 1;
             }
             catch (Exception excep)
             {
@@ -628,8 +614,8 @@ namespace KactusComInterop
         }
 
         /// <summary>
-        /// Retried once after reconnecting. The SQL may run twice if the first attempt reached the
-        /// server before the connection was lost.
+        /// Reconnects on communication or timeout errors but does not run the SQL again, as the
+        /// first attempt may have reached the server before the connection was lost.
         /// </summary>
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
@@ -648,25 +634,17 @@ namespace KactusComInterop
                 COMException cExcep = new COMException(ex.Message);
                 throw cExcep;
             }
-            catch (CommunicationException)
+            catch (CommunicationException ex)
             {
                 InicializaServer();
-                // The cast is repeated because the variable from the try block is out of scope in
-                // this catch block.
-                object[] arrArgsIN = (object[])pDataIN;
-                object[] _pDataOUT;
-                int retVal = com.EjecutarSQL(arrArgsIN, out _pDataOUT, out pStError);
-                pDataOUT = _pDataOUT;
-                return retVal;
+                COMException cExcep = new COMException(ex.GetType().FullName + "  " + Message);
+                throw cExcep;
             }
-            catch (TimeoutException)
+            catch (TimeoutException ex)
             {
                 InicializaServer();
-                object[] arrArgsIN = (object[])pDataIN;
-                object[] _pDataOUT;
-                int retVal = com.EjecutarSQL(arrArgsIN, out _pDataOUT, out pStError);
-                pDataOUT = _pDataOUT;
-                return retVal;
+                COMException cExcep = new COMException(ex.GetType().FullName + "  " + Message);
+                throw cExcep;
             }
             catch (Exception excep)
             {

@@ -267,7 +267,7 @@ namespace KactusComInterop.Tests
         }
 
         [Fact]
-        public void After_a_server_restart_retrying_calls_reconnect_and_Generic_gives_the_inactivity_message()
+        public void After_a_server_restart_AS_GetRecords_retries_and_the_other_calls_fail()
         {
             // A host of its own on another port: under Mono, a fresh connection to a host restarted
             // in this process was now and then reset, so no other test uses it.
@@ -275,6 +275,8 @@ namespace KactusComInterop.Tests
             using (KactusComBridge registros = new KactusComBridgeTests(propio).Conectar())
             using (KactusComBridge sql = new KactusComBridgeTests(propio).Conectar())
             using (KactusComBridge generico = new KactusComBridgeTests(propio).Conectar())
+            using (KactusComBridge actualizaciones = new KactusComBridgeTests(propio).Conectar())
+            using (KactusComBridge login = new KactusComBridgeTests(propio).Conectar())
             {
                 propio.Host.Close();
                 propio.Host = Servidor.Abrir(propio.Puerto);
@@ -285,13 +287,23 @@ namespace KactusComInterop.Tests
                 object paquete = registros.AS_GetRecords("Empleados", 2, out recibidos, 0, "SELECT 1", ref parametros, ref owner);
                 Assert.Equal("Empleados;SELECT 1;1", Encoding.UTF8.GetString((byte[])paquete));
 
+                // The SQL and the update are not sent again, but the channel is rebuilt for the next
+                // call.
                 object salida;
                 string texto;
+                COMException error = Assert.Throws<COMException>(() => sql.EjecutarSQL(new object[] { "SELECT 2" }, out salida, out texto));
+                Assert.EndsWith("El tiempo de inactividad ha sido superado, por favor ingrese nuevamente", error.Message);
                 Assert.Equal(0, sql.EjecutarSQL(new object[] { "SELECT 2" }, out salida, out texto));
                 Assert.Equal(new object[] { "SELECT 2" }, salida);
 
-                COMException error = Assert.Throws<COMException>(() => generico.Generic(new object[] { "ana" }, out salida));
+                int errores;
+                Assert.Throws<COMException>(() => actualizaciones.AS_ApplyUpdates("Empleados", new byte[] { 1, 2 }, -1, out errores, ref owner));
+                Assert.Same(DBNull.Value, actualizaciones.AS_ApplyUpdates("Empleados", new byte[] { 1, 2 }, -1, out errores, ref owner));
+
+                error = Assert.Throws<COMException>(() => generico.Generic(new object[] { "ana" }, out salida));
                 Assert.EndsWith("El tiempo de inactividad ha sido superado, por favor ingrese nuevamente", error.Message);
+
+                Assert.Equal(1, login.ProgramLogin(new object[] { "ana", "clave" }, out salida, out texto));
             }
         }
 
