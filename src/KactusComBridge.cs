@@ -55,13 +55,13 @@ namespace KactusComInterop
                 // An exception thrown inside this catch block is not handled by the later catch
                 // clauses. It reaches the COM caller as it is.
                 InicializaServer();
-                COMException cExcep = new COMException(ex.GetType().FullName + Message);
+                COMException cExcep = new COMException(ex.GetType().FullName + MensajeInactividad);
                 throw cExcep;
             }
             catch (TimeoutException ex)
             {
                 InicializaServer();
-                COMException cExcep = new COMException(ex.GetType().FullName + Message);
+                COMException cExcep = new COMException(ex.GetType().FullName + MensajeInactividad);
                 throw cExcep;
             }
             catch (Exception excep)
@@ -157,7 +157,7 @@ namespace KactusComInterop
             {
                 // Timeouts here are not retried. The client gets the type name followed by the
                 // fixed inactivity text instead of the exception's own message.
-                COMException cExcep = new COMException(excep.GetType().FullName + Message);
+                COMException cExcep = new COMException(excep.GetType().FullName + MensajeInactividad);
                 throw cExcep;
             }
             catch (Exception excep)
@@ -186,7 +186,7 @@ namespace KactusComInterop
             }
             catch (TimeoutException excep)
             {
-                COMException cExcep = new COMException(excep.GetType().FullName + Message);
+                COMException cExcep = new COMException(excep.GetType().FullName + MensajeInactividad);
                 throw cExcep;
             }
             catch (Exception excep)
@@ -215,7 +215,7 @@ namespace KactusComInterop
             }
             catch (TimeoutException excep)
             {
-                COMException cExcep = new COMException(excep.GetType().FullName + Message);
+                COMException cExcep = new COMException(excep.GetType().FullName + MensajeInactividad);
                 throw cExcep;
             }
             catch (Exception excep)
@@ -244,7 +244,7 @@ namespace KactusComInterop
             }
             catch (TimeoutException excep)
             {
-                COMException cExcep = new COMException(excep.GetType().FullName + Message);
+                COMException cExcep = new COMException(excep.GetType().FullName + MensajeInactividad);
                 throw cExcep;
             }
             catch (Exception excep)
@@ -276,7 +276,7 @@ namespace KactusComInterop
             }
             catch (TimeoutException excep)
             {
-                COMException cExcep = new COMException(excep.GetType().FullName + Message);
+                COMException cExcep = new COMException(excep.GetType().FullName + MensajeInactividad);
                 throw cExcep;
             }
             catch (Exception excep)
@@ -310,7 +310,7 @@ namespace KactusComInterop
         /// Fixed message shown to the client in place of the exception text for several
         /// communication and timeout failures.
         /// </summary>
-        private string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
+        private string MensajeInactividad = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
 
 
 
@@ -430,12 +430,12 @@ namespace KactusComInterop
             }
             catch (CommunicationException ex)
             {
-                COMException cExcep = new COMException(ex.GetType().FullName+Message);
+                COMException cExcep = new COMException(ex.GetType().FullName+MensajeInactividad);
                 throw cExcep;
             }
             catch (TimeoutException ex)
             {
-                COMException cExcep = new COMException(ex.GetType().FullName + Message);
+                COMException cExcep = new COMException(ex.GetType().FullName + MensajeInactividad);
                 throw cExcep;
             }
             catch (Exception excep)
@@ -464,12 +464,12 @@ namespace KactusComInterop
             }
             catch (CommunicationException ex)
             {
-                COMException cExcep = new COMException(ex.GetType().FullName + "  " + Message);
+                COMException cExcep = new COMException(ex.GetType().FullName + "  " + MensajeInactividad);
                 throw cExcep;
             }
             catch (TimeoutException ex)
             {
-                COMException cExcep = new COMException(ex.GetType().FullName + "  " + Message);
+                COMException cExcep = new COMException(ex.GetType().FullName + "  " + MensajeInactividad);
                 throw cExcep;
             }
             catch (Exception excep)
@@ -495,12 +495,12 @@ namespace KactusComInterop
             }
             catch (CommunicationException ex)
             {
-                COMException cExcep = new COMException(ex.GetType().FullName + "  " + Message);
+                COMException cExcep = new COMException(ex.GetType().FullName + "  " + MensajeInactividad);
                 throw cExcep;
             }
             catch (TimeoutException ex)
             {
-                COMException cExcep = new COMException(ex.GetType().FullName + "  " + Message);
+                COMException cExcep = new COMException(ex.GetType().FullName + "  " + MensajeInactividad);
                 throw cExcep;
             }
             catch (Exception excep)
@@ -531,12 +531,12 @@ namespace KactusComInterop
             }
             catch (CommunicationException ex)
             {
-                COMException cExcep = new COMException(ex.GetType().FullName + "  " + Message);
+                COMException cExcep = new COMException(ex.GetType().FullName + "  " + MensajeInactividad);
                 throw cExcep;
             }
             catch (TimeoutException ex)
             {
-                COMException cExcep = new COMException(ex.GetType().FullName + "  " + Message);
+                COMException cExcep = new COMException(ex.GetType().FullName + "  " + MensajeInactividad);
                 throw cExcep;
             }
             catch (Exception excep)
@@ -565,12 +565,12 @@ namespace KactusComInterop
             }
             catch (CommunicationException ex)
             {
-                COMException cExcep = new COMException(ex.GetType().FullName + "  " + Message);
+                COMException cExcep = new COMException(ex.GetType().FullName + "  " + MensajeInactividad);
                 throw cExcep;
             }
             catch (TimeoutException ex)
             {
-                COMException cExcep = new COMException(ex.GetType().FullName + "  " + Message);
+                COMException cExcep = new COMException(ex.GetType().FullName + "  " + MensajeInactividad);
                 throw cExcep;
             }
             catch (Exception excep)
@@ -598,12 +598,12 @@ namespace KactusComInterop
             }
             catch (CommunicationException ex)
             {
-                COMException cExcep = new COMException(ex.GetType().FullName + "  " + Message);
+                COMException cExcep = new COMException(ex.GetType().FullName + "  " + MensajeInactividad);
                 throw cExcep;
             }
             catch (TimeoutException ex)
             {
-                COMException cExcep = new COMException(ex.GetType().FullName + "  " + Message);
+                COMException cExcep = new COMException(ex.GetType().FullName + "  " + MensajeInactividad);
                 throw cExcep;
             }
             catch (Exception excep)
@@ -637,13 +637,13 @@ namespace KactusComInterop
             catch (CommunicationException ex)
             {
                 InicializaServer();
-                COMException cExcep = new COMException(ex.GetType().FullName + "  " + Message);
+                COMException cExcep = new COMException(ex.GetType().FullName + "  " + MensajeInactividad);
                 throw cExcep;
             }
             catch (TimeoutException ex)
             {
                 InicializaServer();
-                COMException cExcep = new COMException(ex.GetType().FullName + "  " + Message);
+                COMException cExcep = new COMException(ex.GetType().FullName + "  " + MensajeInactividad);
                 throw cExcep;
             }
             catch (Exception excep)
