@@ -555,8 +555,7 @@ namespace KactusComInterop
                 object[] arrArgsIN = (object[])pDataIN;
 
 
-                int retVal = com.GenerarRMT(arrArgsIN);
-                return retVal;
+                return com.GenerarRMT(arrArgsIN);
             }
             catch (FaultException ex)
             {
