@@ -84,7 +84,7 @@ namespace KactusComInterop
             object[] arrParams;
 
             // Any non-array value, such as a single scalar, is wrapped in a one-element array.
-            if (Params is object[] && !(Params is System.DBNull))
+            if (Params is object[])
                 arrParams = (object[])Params;
             else
             {
