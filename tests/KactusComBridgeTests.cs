@@ -34,7 +34,7 @@ namespace KactusComInterop.Tests
     }
 
     /// <summary>
-    /// Each job of KactusComBridge over a real channel to the stand-in, then the error paths.
+    /// Each call of KactusComBridge over a real channel to the stand-in, then the error paths.
     /// </summary>
     public class KactusComBridgeTests : IClassFixture<ServidorFixture>
     {
